@@ -80,11 +80,12 @@ namespace EyeXFramework
         public void Init()
         {
             this._eyeXHost = new EyeXHost();
+            // Made before Start, as the screen-bounds handler sets its screen.
+            this._displayAreaProvider = new DisplayAreaProvider(this._dispatcher);
             // Subscribed before Start so that the first screen-bounds value is not missed.
             this._eyeXHost.ScreenBoundsChanged += this.EyeXHostOnScreenBoundsChanged;
             this._eyeXHost.Start();
 
-            this._displayAreaProvider = new DisplayAreaProvider(this._dispatcher);
             var diuConverter = new DiuConverter();
 
             this.TimeProvider = TimeProvider.Instance;
