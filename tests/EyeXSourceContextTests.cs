@@ -149,19 +149,18 @@ namespace Tests
         [Fact]
         public void AbsenceEndsAFixationAndEyeDistancesSlowAMove()
         {
-            // 200 px on a 640 px, 320 mm wide display is 100 mm: in 100 ms that is fast at the
-            // default viewing distance, slow at the 10 m that the eye line gives.
+            // 400 px on xvfb-run's 1280 px wide screen, 320 mm wide here, is 100 mm: in 100 ms that
+            // is fast at the default viewing distance, slow at the 100 m that the eye line gives.
             using (var context = this.Start(
-                ScreenBounds, "eyeTracking.displaySize=320,240", "gaze 500 100 100", "gaze 520 100 100",
-                "user.presence=NotPresent", "gaze 540 100 100", "gaze 560 100 100", "user.presence=Present",
-                "gaze 660 300 100", "eye 660 1 10000 0 0", "gaze 680 300 100", "gaze 780 500 100"))
+                ScreenBounds, "eyeTracking.displaySize=320,240", "gaze 500 100 100", "gaze 520 100 100", "user.presence=NotPresent",
+                "gaze 540 100 100", "gaze 560 100 100", "user.presence=Present", "gaze 660 500 100", "eye 660 1 100000 0 0", "gaze 680 500 100"))
             {
                 context.FixationRecorder.BeginRecording();
                 var coordinates = Listen(context);
-                Until(() => coordinates.Count == 7);
+                Until(() => coordinates.Count == 6);
                 context.FixationRecorder.EndRecording();
 
-                Assert.Equal(new[] { 100.0, 200.0 }, context.FixationRecorder.ObtainData().Select(ToPixelX));
+                Assert.Equal(new[] { 100.0, 300.0 }, context.FixationRecorder.ObtainData().Select(ToPixelX));
             }
         }
 
