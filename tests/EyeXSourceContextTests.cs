@@ -10,6 +10,7 @@ using EyeXFramework;
 
 using Tobii.GazeViewer.Common;
 using Tobii.GazeViewer.Common.EyeTracking.GazePlots.FixationFilters;
+using Tobii.GazeViewer.Common.Selection;
 using Tobii.Interaction.Framework;
 
 using Xunit;
@@ -98,7 +99,7 @@ namespace Tests
             using (var context = this.Start(ScreenBounds, "gaze 500 320 240", "gaze 520 160 120", "gaze 900 10 10"))
             {
                 var coordinates = new List<CoordinateData>();
-                EventHandler<Tobii.GazeViewer.Common.Selection.CoordinateChangedEventArgs> handler = (sender, e) => coordinates.Add(e.CoordinateData);
+                EventHandler<CoordinateChangedEventArgs> handler = (sender, e) => coordinates.Add(e.CoordinateData);
                 context.CoordinateProvider.CoordinateChanged += handler;
                 Until(() => coordinates.Count == 2);
                 context.CoordinateProvider.CoordinateChanged -= handler;

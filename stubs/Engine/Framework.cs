@@ -29,10 +29,8 @@ namespace Tobii.Interaction.Framework
     public enum EyeTrackingDeviceStatus
     {
         Unknown,
-        Initializing,
         Tracking,
-        TrackingPaused,
-        NotAvailable
+        TrackingPaused
     }
 
     /// <summary>
