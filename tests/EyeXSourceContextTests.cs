@@ -9,8 +9,10 @@ using System.Windows.Forms;
 using EyeXFramework;
 
 using Tobii.GazeViewer.Common;
+using Tobii.GazeViewer.Common.DisplayAreaHandling;
 using Tobii.GazeViewer.Common.EyeTracking.GazePlots.FixationFilters;
 using Tobii.GazeViewer.Common.Selection;
+using Tobii.GazeViewer.Common.Time;
 using Tobii.Interaction.Framework;
 
 using Xunit;
@@ -21,7 +23,7 @@ namespace Tests
     /// Each job of EyeXSourceContext on the engine stand-in, with the real Xvfb screen. Samples
     /// start at 500 ms, after Init and the test's subscriptions.
     /// </summary>
-    public class EyeXSourceContextTests : IDispatcherWrapper
+    public class EyeXSourceContextTests : IDispatcherWrapper, IDisplayAreaProvider, IDiuConverter
     {
         private static readonly Rectangle Screen0 = Screen.PrimaryScreen.Bounds;
 
@@ -30,6 +32,27 @@ namespace Tests
         void IDispatcherWrapper.Invoke(Action action)
         {
             action();
+        }
+
+        // For the recorders alone: a display area at 100,50, one DIU a pixel.
+        double IDisplayAreaProvider.PixelWidth
+        {
+            get { return 1000; }
+        }
+
+        double IDisplayAreaProvider.PixelHeight
+        {
+            get { return 1000; }
+        }
+
+        System.Windows.Point IDisplayAreaProvider.GetLocalCoordinatesPixelPoint(System.Windows.Point screenPixelPoint)
+        {
+            return new System.Windows.Point(screenPixelPoint.X - 100, screenPixelPoint.Y - 50);
+        }
+
+        double IDiuConverter.ConvertPixelToDiu(double pixels)
+        {
+            return pixels;
         }
 
         private EyeXSourceContext Start(params string[] lines)
@@ -132,6 +155,20 @@ namespace Tests
         }
 
         [Fact]
+        public void RecordedDiuPointsAreLocalToTheDisplayArea()
+        {
+            var stream = new EyeXStream<GazePointEventArgs>(() => { }, () => { });
+            var recorder = new EyeXGazeRecorder(stream, TimeProvider.Instance, this, this);
+            recorder.BeginRecording();
+            stream.OnNext(new GazePointEventArgs(300, 250, 0));
+            var diu = recorder.ObtainData().Single().DiuPoint;
+            Assert.Equal(new[] { 200.0, 200.0 }, new[] { diu.X, diu.Y });
+
+            diu = new FixationRecorder(this).ConvertData(300, 250);
+            Assert.Equal(new[] { 200.0, 200.0 }, new[] { diu.X, diu.Y });
+        }
+
+        [Fact]
         public void TwoClustersOfGazeGiveTwoFixations()
         {
             using (var context = this.Start(ScreenBounds, "eyeTracking.displaySize=320,240", "gaze 500 100 100", "gaze 520 100 100", "gaze 540 500 100", "gaze 560 500 100"))
@@ -206,6 +243,22 @@ namespace Tests
             Thread.Sleep(500);
 
             Assert.Single(coordinates);
+        }
+
+        /// <summary>
+        /// The fixation recorder on the test's display area, its sample conversion in reach.
+        /// </summary>
+        private class FixationRecorder : EyeXFixationRecorder
+        {
+            public FixationRecorder(EyeXSourceContextTests area)
+                : base(null, null, TimeProvider.Instance, area, area, new EyeXHost(), new DisplayPlaneProvider(320, 240))
+            {
+            }
+
+            public DiuPoint ConvertData(double x, double y)
+            {
+                return this.ConvertData(new GazePointEventArgs(x, y, 0)).DiuPoint;
+            }
         }
     }
 }

@@ -25,9 +25,13 @@ namespace EnableDisableEyeTracking
 
             _context = new Context(false);
             _context.EnableConnection();
-            // Gives the connection time to come up; if it is still not Connected, the toggle below
-            // does nothing.
-            System.Threading.Thread.Sleep(100);
+            // Waits up to five seconds for the connection to come up; if it is still not Connected
+            // then, the toggle below does nothing.
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (_context.ConnectionState != ConnectionState.Connected && clock.ElapsedMilliseconds < 5000)
+            {
+                System.Threading.Thread.Sleep(10);
+            }
 
             ToggleEyeTrackingEnabledDisabled();
         }

@@ -128,9 +128,7 @@ namespace EyeXFramework
             // Pixel can have negative values!
             var gazePixel = this._displayAreaProvider.GetLocalCoordinatesPixelPoint(new Point(data.X, data.Y));
             var gazeNormalized = new Point(gazePixel.X / this._displayAreaProvider.PixelWidth, gazePixel.Y / this._displayAreaProvider.PixelHeight);
-            // Uses the raw screen coordinates rather than the display-local pixel, unlike the
-            // normalized point above.
-            var diu = new DiuPoint(this._diuConverter.ConvertPixelToDiu(data.X), this._diuConverter.ConvertPixelToDiu(data.Y));
+            var diu = new DiuPoint(this._diuConverter.ConvertPixelToDiu(gazePixel.X), this._diuConverter.ConvertPixelToDiu(gazePixel.Y));
             var gazePoint = ProjectAtPlane(this._displayPlaneProvider.MillimeterSize, gazeNormalized);
             // Distance starts at 0.0 and is filled in by ObtainData from the eye-position data.
             var coordinateData = new GazeData(diu, gazePoint, gazeNormalized, 0.0, this._timeProvider.ElapsedMicroseconds, true);

@@ -34,9 +34,7 @@ namespace EyeXFramework
             // Negative or above-1 values mean the gaze fell outside the display area. Example:
             // pixel 1100 on a 1000 px area gives 1.1.
             var gazeNormalized = new System.Windows.Point(gazePixel.X / this._displayAreaProvider.PixelWidth, gazePixel.Y / this._displayAreaProvider.PixelHeight);
-            // The DIU point is converted from the raw screen coordinates, not from the local
-            // pixel.
-            var gazeInDiu = new DiuPoint(this._diuConverter.ConvertPixelToDiu(data.X), this._diuConverter.ConvertPixelToDiu(data.Y));
+            var gazeInDiu = new DiuPoint(this._diuConverter.ConvertPixelToDiu(gazePixel.X), this._diuConverter.ConvertPixelToDiu(gazePixel.Y));
             // No plane projection is applied; the normalized point is passed through unchanged.
             var gazeProjected = gazeNormalized;
             var coordinateData = new CoordinateData(this._timeProvider.ElapsedMicroseconds, true, gazeInDiu, gazeProjected);

@@ -16,8 +16,9 @@ namespace EyeXFramework
         public EyeXUserNameProvider(EyeXHost host)
         {
             this._host = host;
-            // Forwards each profile-name change, including its value as reported, to subscribers.
-            this._host.UserProfileNameChanged += (sender, value) => this.CurrentUserNameChanged.Raise(sender, new CurrentUserNameChangedEventArgs(value.Value));
+            // Forwards each profile-name change to subscribers; an invalid name is passed on as an
+            // empty string, as CurrentUserName reports it.
+            this._host.UserProfileNameChanged += (sender, value) => this.CurrentUserNameChanged.Raise(sender, new CurrentUserNameChangedEventArgs(value.IsValid ? value.Value : string.Empty));
         }
 
         public event EventHandler<CurrentUserNameChangedEventArgs> CurrentUserNameChanged;
