@@ -13,7 +13,7 @@ namespace EyeXFramework
     /// </summary>
     public class EyeXCoordinateProvider : DisposableBase, ICoordinateProvider
     {
-        private readonly IEyeXStream<GazePointEventArgs> _gazeDataSteam;
+        private readonly IEyeXStream<GazePointEventArgs> _gazeDataStream;
 
         private readonly ITimeProvider _timeProvider;
 
@@ -23,9 +23,9 @@ namespace EyeXFramework
 
         private EventHandler<CoordinateChangedEventArgs> _coordinateChanged;
 
-        public EyeXCoordinateProvider(IEyeXStream<GazePointEventArgs> gazeDataSteam, ITimeProvider timeProvider, IDisplayAreaProvider displayArea, IDiuConverter diuConverter)
+        public EyeXCoordinateProvider(IEyeXStream<GazePointEventArgs> gazeDataStream, ITimeProvider timeProvider, IDisplayAreaProvider displayArea, IDiuConverter diuConverter)
         {
-            this._gazeDataSteam = gazeDataSteam;
+            this._gazeDataStream = gazeDataStream;
             this._timeProvider = timeProvider;
             this._displayArea = displayArea;
             this._diuConverter = diuConverter;
@@ -39,7 +39,7 @@ namespace EyeXFramework
                 // attached twice.
                 if (this._coordinateChanged == null)
                 {
-                    this._gazeDataSteam.Next += this.NextHandler;
+                    this._gazeDataStream.Next += this.NextHandler;
                 }
 
                 this._coordinateChanged += value;
@@ -52,7 +52,7 @@ namespace EyeXFramework
                 // handled with nobody listening.
                 if (this._coordinateChanged == null)
                 {
-                    this._gazeDataSteam.Next -= this.NextHandler;
+                    this._gazeDataStream.Next -= this.NextHandler;
                 }
             }
         }

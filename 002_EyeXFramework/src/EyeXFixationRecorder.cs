@@ -46,7 +46,7 @@ namespace EyeXFramework
         /// Eye distance per eye-position timestamp; it is matched to gaze samples only when the
         /// timestamps are exactly equal.
         /// </summary>
-        private Dictionary<double, double> _disctannceRecorder = new Dictionary<double, double>();
+        private Dictionary<double, double> _distanceRecorder = new Dictionary<double, double>();
 
         public EyeXFixationRecorder(
             IEyeXStream<GazePointEventArgs> gazePointDataStream,
@@ -74,7 +74,7 @@ namespace EyeXFramework
             lock (this._lock)
             {
                 this._recordedData = new Dictionary<double, GazeData>();
-                this._disctannceRecorder = new Dictionary<double, double>();
+                this._distanceRecorder = new Dictionary<double, double>();
             }
         }
 
@@ -102,7 +102,7 @@ namespace EyeXFramework
                 double dist;
                 // A missing distance leaves dist at 0, and the zero check below then keeps the
                 // sample's own distance.
-                this._disctannceRecorder.TryGetValue(pair.Key, out dist);
+                this._distanceRecorder.TryGetValue(pair.Key, out dist);
 
                 if (Math.Abs(dist) > 0)
                 {
@@ -221,7 +221,7 @@ namespace EyeXFramework
             if (!double.IsNaN(distance))
             {
                 // Runs outside the lock, and a repeated timestamp would make Add throw.
-                this._disctannceRecorder.Add(e.Timestamp, distance);
+                this._distanceRecorder.Add(e.Timestamp, distance);
             }
         }
 
