@@ -75,8 +75,7 @@ namespace EyeXFramework
             var gazeProjected = gazeNormalized;
             // The timestamp comes from the time provider, not from the gaze event, and every
             // sample is marked valid.
-            var coordinateData = new CoordinateData(this._timeProvider.ElapsedMicroseconds, true, gazeInDiu, gazeProjected);
-            return coordinateData;
+            return new CoordinateData(this._timeProvider.ElapsedMicroseconds, true, gazeInDiu, gazeProjected);
         }
 
         private void OnCoordinateChanged(CoordinateData coordinateData)

@@ -131,8 +131,7 @@ namespace EyeXFramework
             var diu = new DiuPoint(this._diuConverter.ConvertPixelToDiu(gazePixel.X), this._diuConverter.ConvertPixelToDiu(gazePixel.Y));
             var gazePoint = ProjectAtPlane(this._displayPlaneProvider.MillimeterSize, gazeNormalized);
             // Distance starts at 0.0 and is filled in by ObtainData from the eye-position data.
-            var coordinateData = new GazeData(diu, gazePoint, gazeNormalized, 0.0, this._timeProvider.ElapsedMicroseconds, true);
-            return coordinateData;
+            return new GazeData(diu, gazePoint, gazeNormalized, 0.0, this._timeProvider.ElapsedMicroseconds, true);
         }
 
         protected void RecordData(GazePointEventArgs data)
@@ -175,8 +174,8 @@ namespace EyeXFramework
         private static Point ProjectAtPlane(Size plane, Point normalizedPoint)
         {
             // Rounds to whole plane units. Example: a width of 510 times 0.5 gives 255.
-            var projectedX = Math.Round((double)plane.Width * normalizedPoint.X);
-            var projectedY = Math.Round((double)plane.Height * normalizedPoint.Y);
+            var projectedX = Math.Round(plane.Width * normalizedPoint.X);
+            var projectedY = Math.Round(plane.Height * normalizedPoint.Y);
 
             return new Point(projectedX, projectedY);
         }

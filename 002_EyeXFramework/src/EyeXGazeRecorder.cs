@@ -37,8 +37,7 @@ namespace EyeXFramework
             var gazeInDiu = new DiuPoint(this._diuConverter.ConvertPixelToDiu(gazePixel.X), this._diuConverter.ConvertPixelToDiu(gazePixel.Y));
             // No plane projection is applied; the normalized point is passed through unchanged.
             var gazeProjected = gazeNormalized;
-            var coordinateData = new CoordinateData(this._timeProvider.ElapsedMicroseconds, true, gazeInDiu, gazeProjected);
-            return coordinateData;
+            return new CoordinateData(this._timeProvider.ElapsedMicroseconds, true, gazeInDiu, gazeProjected);
         }
     }
 }
